@@ -90,6 +90,28 @@ namespace FlexSwitch.Config.Models
             }
         }
 
+        private bool IsCorrectHash
+        {
+            get
+            {
+                lock (boolLock)
+                {
+                    return isCorrectHash;
+                }
+            }
+        }
+
+        private bool IsFalseHash
+        {
+            get
+            {
+                lock (boolLock)
+                {
+                    return isFalseHash;
+                }
+            }
+        }
+
         public bool IsListeningForConfigFirmwareDownloadHandshake
         {
             get => Interlocked.Read(ref isListeningForConfigFirmwareDownloadHandshake) == 1;
@@ -354,12 +376,12 @@ namespace FlexSwitch.Config.Models
             }
             while (isWaitingForHash)
             {
-                if (isCorrectHash)
+                if (IsCorrectHash)
                 {
                     ShutDownDevice(device);
                     return Result.ConfiguredAndSaved;
                 }
-                if (isFalseHash)
+                if (IsFalseHash)
                 {
                     ShutDownDevice(device);
                     return Result.HashFalse;
@@ -621,6 +643,16 @@ namespace FlexSwitch.Config.Models
                 {
                     IsListeningForConfigFirmwareDownloadHandshake = false;
                     numberOfHandshakesReceived++;
+                }
+
+                // F4 FE carries the hash verdict: status byte 0 when the switch's hash is equal.
+                if (rawPacket.Data[Offset + 10] == 0xF4 && rawPacket.Data[Offset + 11] == 0xFE)
+                {
+                    lock (boolLock)
+                    {
+                        isCorrectHash = rawPacket.Data[Offset + 12] == 0;
+                        isFalseHash = !isCorrectHash;
+                    }
                 }
             }
         }
