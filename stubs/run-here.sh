@@ -8,7 +8,6 @@ set -u
 here=$(cd "$(dirname "$0")" && pwd)
 program_ns=flexswitch-program
 switch_ns=flexswitch-switch
-switch_log=$(mktemp)
 
 if ! command -v ip >/dev/null || [ ! -e /usr/include/pcap/pcap.h ]; then
     apt-get update && apt-get install -y libpcap-dev iproute2 || exit 1
@@ -21,9 +20,10 @@ clean_up() {
     [ -n "${switch_pid:-}" ] && kill "$switch_pid" 2>/dev/null && wait "$switch_pid" 2>/dev/null
     ip netns delete "$program_ns" 2>/dev/null
     ip netns delete "$switch_ns" 2>/dev/null
-    rm -f "$switch_log"
+    rm -f "${switch_log:-}"
 }
 clean_up
+switch_log=$(mktemp)
 trap clean_up EXIT
 ip netns add "$program_ns" && ip netns add "$switch_ns" || exit 1
 ip link add fsc-program netns "$program_ns" address 02:00:00:00:00:01 \
