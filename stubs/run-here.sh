@@ -29,8 +29,8 @@ ip netns add "$program_ns" && ip netns add "$switch_ns" || exit 1
 ip link add fsc-program netns "$program_ns" address 02:00:00:00:00:01 \
     type veth peer name fsc-switch netns "$switch_ns" address 38:b1:9e:00:00:01 || exit 1
 for ns in "$program_ns" "$switch_ns"; do
-    # No IPv6 frames of the kernel's own: device_CheckForGetId takes any frame with zeros at
-    # bytes 16-17 and 26-27 for a reply, as the link-local ones can have.
+    # No IPv6 frames of the kernel's own: sent from the switch's MAC with zeros at bytes 16-17
+    # and 26-27, as link-local ones can be, they would pass for GetId replies.
     ip netns exec "$ns" sysctl -qw net.ipv6.conf.all.disable_ipv6=1 net.ipv6.conf.default.disable_ipv6=1
     ip -n "$ns" link set lo up
 done

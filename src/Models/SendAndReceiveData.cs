@@ -218,6 +218,7 @@ namespace FlexSwitch.Config.Models
             catch (Exception)
             {
                 ShutDownDevice(device);
+                return Tuple.Create(Result.CouldNotConnect, flexSwitch);
             }
             return SendInitialData();
         }
@@ -237,7 +238,7 @@ namespace FlexSwitch.Config.Models
 
                 sendQueue.Clear();
                 int startIndex = 0;
-                for (var i = 0; i < fileContent.Length; i++)
+                for (var i = 0; i + 2 < fileContent.Length; i++)
                 {
                     //add data
                     if (fileContent[i] == 0x40 && fileContent[i + 1] == 0xFA && fileContent[i + 2] == 0xCF)
@@ -284,7 +285,7 @@ namespace FlexSwitch.Config.Models
                             ms.Write(sendQueue[i], Offset, sendQueue[i].Length - Offset - RemoveMyEndZeroPackets(sendQueue[i]));
                         }
                     }
-                    File.WriteAllBytes("test.bin", ms.ToArray());
+                    File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "test.bin"), ms.ToArray());
                     HashMe(ms.ToArray());
                 }
 
@@ -354,8 +355,8 @@ namespace FlexSwitch.Config.Models
         }
 
         /// <summary>
-        /// Sends the queued config frames 1 ms apart, then waits for a hash verdict; there is no
-        /// timeout, so with no reply this loop never ends.
+        /// Sends the queued config frames 1 ms apart, then waits for a hash verdict; with no reply
+        /// within 10 seconds the result is ErrorInOperation.
         /// </summary>
         public Result SendPacketQueue(ILiveDevice cmdDevice)
         {
@@ -365,6 +366,7 @@ namespace FlexSwitch.Config.Models
             }
             isCorrectHash = false;
             isFalseHash = false;
+            SetTimer(10000);
             device.OnPacketArrival += device_OnPacketArrival;
             const int readTimeoutMilliseconds = 1000;
             device.Open(DeviceModes.Promiscuous | DeviceModes.DataTransferUdp | DeviceModes.NoCaptureLocal, readTimeoutMilliseconds);
@@ -374,7 +376,7 @@ namespace FlexSwitch.Config.Models
                 device.SendPacket(item);
                 Thread.Sleep(1);
             }
-            while (isWaitingForHash)
+            while (isWaitingForHash && !IsTimeout)
             {
                 if (IsCorrectHash)
                 {
@@ -387,6 +389,7 @@ namespace FlexSwitch.Config.Models
                     return Result.HashFalse;
                 }
             }
+            ShutDownDevice(device);
             return Result.ErrorInOperation;
         }
 
@@ -400,8 +403,8 @@ namespace FlexSwitch.Config.Models
         }
 
         /// <summary>
-        /// Sends one frame at a time and waits for its F4 30 acknowledgement; 10 seconds in total
-        /// for the whole queue.
+        /// Sends the handshake and waits for its F4 30 acknowledgement, then sends the data frames
+        /// 1 ms apart without waiting; 10 seconds in total for the whole queue.
         /// </summary>
         private Result SendFirmwarePackageQueue()
         {
@@ -428,8 +431,8 @@ namespace FlexSwitch.Config.Models
                 }
                 sendQueue.Clear();
                 device.OnPacketArrival -= device_OnPacketArrival;
-                // Success needs exactly three acknowledgements in total, which means a queue of
-                // three frames.
+                // Success needs exactly three acknowledgements in total, one for each download's
+                // handshake, so only the third download gives it.
                 if (numberOfHandshakesReceived == 3)
                 {
                     Thread.Sleep(5000); // waiting for the process to fully finish
@@ -481,7 +484,7 @@ namespace FlexSwitch.Config.Models
         /// </summary>
         private int RemoveMyEndZeroPackets(byte[] byteArray)
         {
-            for (var i = 0; i < byteArray.Length; i++)
+            for (var i = 0; i + 3 < byteArray.Length; i++)
             {
                 if (i % 4 == 0)
                 {
@@ -518,11 +521,11 @@ namespace FlexSwitch.Config.Models
                 return false;
             }
             Interface interfaceToAdd = null;
-            if (device.Addresses[1]?.Addr?.ipAddress?.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+            if (device.Addresses.Count > 1 && device.Addresses[1]?.Addr?.ipAddress?.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
             {
                 interfaceToAdd = new Interface(device.Description, deviceNumber, device.MacAddress, device.Addresses[1].Addr.ipAddress, device);
             }
-            else if (device.Addresses[0]?.Addr?.ipAddress != null)
+            else if (device.Addresses.Count > 0 && device.Addresses[0]?.Addr?.ipAddress != null)
             {
                 interfaceToAdd = new Interface(device.Description, deviceNumber, device.MacAddress, device.Addresses[0].Addr.ipAddress, device);
             }
@@ -580,8 +583,7 @@ namespace FlexSwitch.Config.Models
         }
 
         /// <summary>
-        /// Only the GetId probe handler is removed here; OnPacketArrival handlers added elsewhere
-        /// stay attached across reopenings.
+        /// Close drops every OnPacketArrival handler, so none stays attached across reopenings.
         /// </summary>
         private void ShutDownDevice(ILiveDevice device)
         {
@@ -592,15 +594,16 @@ namespace FlexSwitch.Config.Models
         }
 
         /// <summary>
-        /// A reply is recognised by zeros at payload bytes 0-1 and 10-11; the destination is set to
-        /// six zero bytes.
+        /// A reply is recognised by zeros at payload bytes 0-1 and 10-11 and a sender MAC starting
+        /// with 38 B1 9E; the destination is set to six zero bytes.
         /// </summary>
         private void device_CheckForGetId(object sender, PacketCapture e)
         {
             RawCapture rawPacket = e.GetPacket();
             if (rawPacket.Data[Offset] == 0x00 && rawPacket.Data[Offset + 1] == 0x00)
             {
-                if (rawPacket.Data[Offset + 10] == 0x00 && rawPacket.Data[Offset + 11] == 0x00)
+                if (rawPacket.Data[Offset + 10] == 0x00 && rawPacket.Data[Offset + 11] == 0x00 &&
+                    rawPacket.Data[6] == 0x38 && rawPacket.Data[7] == 0xB1 && rawPacket.Data[8] == 0x9E)
                 {
                     IsListeningForGetId = false;   
                     if (flexSwitch == null)

@@ -41,6 +41,24 @@ namespace FlexSwitch.Config.Tests
         }
 
         [Fact]
+        public void ListSkipsASwitchAdapterWithoutAnAddress()
+        {
+            RunIp("link", "add", "fsc-noaddr", "link", "fsc-program", "type", "macvlan", "mode", "bridge");
+            RunIp("link", "set", "fsc-noaddr", "up");
+            try
+            {
+                CaptureDeviceList.Instance.Refresh();
+                // The switch answers on both adapters, but only fsc-program has an address.
+                Assert.Equal("fsc-program", Assert.Single(sendAndReceiveData.GetInterfaces()).Device.Name);
+            }
+            finally
+            {
+                RunIp("link", "delete", "fsc-noaddr");
+                CaptureDeviceList.Instance.Refresh();
+            }
+        }
+
+        [Fact]
         public void ConnectBuildsTheFrameHeaderToTheSwitch()
         {
             Connect();
@@ -49,7 +67,7 @@ namespace FlexSwitch.Config.Tests
         }
 
         [Fact]
-        public async Task ConfigIsConfiguredAndSaved()
+        public void ConfigIsConfiguredAndSaved()
         {
             var adapter = Connect();
             var header = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06 };
@@ -57,9 +75,7 @@ namespace FlexSwitch.Config.Tests
             sendAndReceiveData.FlashFile = header.Concat(record).Concat(record).Concat(record).ToArray();
 
             Assert.Equal(Result.SuccessfulFlashParsing, sendAndReceiveData.SeparateFileIntoPackets(sendAndReceiveData.FlashFile, flexSwitch));
-            // SendPacketQueue waits for the verdict with no timeout of its own.
-            var sending = Task.Run(() => sendAndReceiveData.SendPacketQueue(adapter.Device));
-            Assert.Equal(Result.ConfiguredAndSaved, await sending.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.Equal(Result.ConfiguredAndSaved, sendAndReceiveData.SendPacketQueue(adapter.Device));
         }
 
         [Fact]
@@ -74,11 +90,13 @@ namespace FlexSwitch.Config.Tests
         }
 
         [Fact]
-        public void ConnectWhereNothingAnswersTimesOut()
+        public async Task WhereNothingAnswersConnectTimesOutAndConfigEndsInAnError()
         {
             var loopback = CaptureDeviceList.Instance.First(device => device.Name == "lo");
 
             Assert.Equal(Result.Timeout, sendAndReceiveData.SendGetIdRequest(flexSwitch, loopback).Item1);
+            var sending = Task.Run(() => sendAndReceiveData.SendPacketQueue(loopback));
+            Assert.Equal(Result.ErrorInOperation, await sending.WaitAsync(TimeSpan.FromSeconds(20)));
         }
 
         private IInterface Connect()
@@ -87,6 +105,15 @@ namespace FlexSwitch.Config.Tests
             sendAndReceiveData.Adapter = adapter;
             Assert.Equal(Result.Connected, sendAndReceiveData.SendGetIdRequest(flexSwitch, adapter.Device).Item1);
             return adapter;
+        }
+
+        private static void RunIp(params string[] arguments)
+        {
+            using (var ip = System.Diagnostics.Process.Start("ip", arguments))
+            {
+                ip.WaitForExit();
+                Assert.Equal(0, ip.ExitCode);
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using FlexSwitch.Config.Helpers;
@@ -93,12 +94,41 @@ namespace FlexSwitch.Config.Tests
         }
 
         [Fact]
-        public void ConfigFailsWithoutFrameHeaderOrInsideAMarker()
+        public void ConfigIsParsedWhateverItsLastBytes()
+        {
+            var header = new byte[] { 0x11, 0x22, 0x33 };
+            // A 29-byte last frame with FF at its byte 28, then the same frame ending in 40.
+            var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71, 0xFF };
+            foreach (var lastRecord in new[] { record, record.Append((byte)0x40).ToArray() })
+            {
+                Assert.Equal(Result.SuccessfulFlashParsing, new SendAndReceiveData(flexSwitch).SeparateFileIntoPackets(header.Concat(lastRecord).ToArray(), null));
+                Assert.Equal(SHA256.HashData(lastRecord), flexSwitch.Helper.Sha256Hash);
+            }
+        }
+
+        [Fact]
+        public void ConfigIsParsedFromAFolderThatCannotBeWritten()
+        {
+            var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71 };
+            var folder = Directory.GetCurrentDirectory();
+            // Not even root can make a file in /proc.
+            Directory.SetCurrentDirectory("/proc");
+            try
+            {
+                Assert.Equal(Result.SuccessfulFlashParsing, new SendAndReceiveData(flexSwitch).SeparateFileIntoPackets(record.Concat(record).ToArray(), null));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
+        }
+
+        [Fact]
+        public void ConfigFailsWithoutFrameHeader()
         {
             var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71 };
 
             Assert.Equal(Result.FlashParsingError, new SendAndReceiveData(new Switch()).SeparateFileIntoPackets(record, null));
-            Assert.Equal(Result.FlashParsingError, new SendAndReceiveData(flexSwitch).SeparateFileIntoPackets(record.Concat(new byte[] { 0x40, 0xFA }).ToArray(), null));
         }
     }
 }
