@@ -17,6 +17,8 @@ namespace FlexSwitch.Config.Tests
     {
         private static readonly byte[] frameHeader =
             { 0x38, 0xB1, 0x9E, 0x00, 0x00, 0x01, 0x02, 0x00, 0x00, 0x00, 0x00, 0x01, 0x91, 0x01 };
+        private static readonly byte[] record =
+            { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71 };
 
         private readonly Switch flexSwitch = new Switch();
 
@@ -98,8 +100,8 @@ namespace FlexSwitch.Config.Tests
         {
             var header = new byte[] { 0x11, 0x22, 0x33 };
             // A 29-byte last frame with FF at its byte 28, then the same frame ending in 40.
-            var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71, 0xFF };
-            foreach (var lastRecord in new[] { record, record.Append((byte)0x40).ToArray() })
+            var recordEndingInFF = record.Append((byte)0xFF).ToArray();
+            foreach (var lastRecord in new[] { recordEndingInFF, recordEndingInFF.Append((byte)0x40).ToArray() })
             {
                 Assert.Equal(Result.SuccessfulFlashParsing, new SendAndReceiveData(flexSwitch).SeparateFileIntoPackets(header.Concat(lastRecord).ToArray(), null));
                 Assert.Equal(SHA256.HashData(lastRecord), flexSwitch.Helper.Sha256Hash);
@@ -109,7 +111,6 @@ namespace FlexSwitch.Config.Tests
         [Fact]
         public void ConfigIsParsedFromAFolderThatCannotBeWritten()
         {
-            var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71 };
             var folder = Directory.GetCurrentDirectory();
             // Not even root can make a file in /proc.
             Directory.SetCurrentDirectory("/proc");
@@ -126,8 +127,6 @@ namespace FlexSwitch.Config.Tests
         [Fact]
         public void ConfigFailsWithoutFrameHeader()
         {
-            var record = new byte[] { 0x40, 0xFA, 0xCF, 0x01, 0x00, 0x0C, 0x00, 0x01, 0x00, 0x00, 0xF2, 0x71 };
-
             Assert.Equal(Result.FlashParsingError, new SendAndReceiveData(new Switch()).SeparateFileIntoPackets(record, null));
         }
     }
