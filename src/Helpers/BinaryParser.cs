@@ -12,12 +12,12 @@ namespace FlexSwitch.Config.Helpers
         {
             // A given array wins over the file name; empty input gives an empty list.
             byte[] binaryArray = byteArray ?? File.ReadAllBytes(filename);
-            int buffer = 0;
+            int offset = 0;
             int GetUpperLimit()
             {
-                if (binaryArray.Length - buffer < 1024)
+                if (binaryArray.Length - offset < 1024)
                 {
-                    return binaryArray.Length - buffer;
+                    return binaryArray.Length - offset;
                 }
                 else
                 {
@@ -25,7 +25,7 @@ namespace FlexSwitch.Config.Helpers
                 }
             }
             var byteArrayList = new List<byte[]>();
-            for (var i = buffer; (i < binaryArray.Length); i = buffer)
+            for (var i = offset; (i < binaryArray.Length); i = offset)
             {
                 var upperLimit = GetUpperLimit();
                 byte[] dataBytes = new byte[upperLimit];
@@ -34,7 +34,7 @@ namespace FlexSwitch.Config.Helpers
                     dataBytes[j] = binaryArray[i + j];
                 }
                 byteArrayList.Add(dataBytes);
-                buffer += 1024;
+                offset += 1024;
 
             }
 

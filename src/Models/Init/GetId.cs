@@ -11,10 +11,10 @@ namespace FlexSwitch.Config.Models.Init
         public byte[] GetPacket(Switch flexSwitch)
         {
             // Fixed destination address used for the probe, followed by the source MAC.
-            var dataBytes = new byte[6] { 0x01, 0x50, 0x43, 0x00, 0x00, 0x03 };
+            var destinationMacAddress = new byte[6] { 0x01, 0x50, 0x43, 0x00, 0x00, 0x03 };
             var etherTypeForFWCTagFromDataPlaneCPU = new byte[2] { 0x91, 0x01 };
             var frameHeader = flexSwitch.Helper.CombineByteArrays(
-                flexSwitch.Helper.CombineByteArrays(dataBytes, flexSwitch.Helper.SourceMacAddress),
+                flexSwitch.Helper.CombineByteArrays(destinationMacAddress, flexSwitch.Helper.SourceMacAddress),
                 etherTypeForFWCTagFromDataPlaneCPU);
             byte[] rmuHeader = flexSwitch.RMUHeaderRequestFactory.GetGetIDRequest();
             rmuHeader[7] = 6;
