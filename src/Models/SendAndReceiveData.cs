@@ -282,7 +282,7 @@ namespace FlexSwitch.Config.Models
                         {
                             // Hash input skips the 16-byte header and trailing padding; it must
                             // match what the switch hashes or the reply is HashFalse.
-                            ms.Write(sendQueue[i], Offset, sendQueue[i].Length - Offset - RemoveMyEndZeroPackets(sendQueue[i]));
+                            ms.Write(sendQueue[i], Offset, sendQueue[i].Length - Offset - CountTrailingBytesToDrop(sendQueue[i]));
                         }
                     }
                     File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "test.bin"), ms.ToArray());
@@ -316,8 +316,8 @@ namespace FlexSwitch.Config.Models
                 var sequenceNumber = 2;
                 foreach (var data in byteArrayList)
                 {
-                    var obj = new ConfigFirmwareDownloadData(flexSwitch, data.Length);
-                    sendQueue.Add(obj.GetPacket(sequenceNumber, data));
+                    var downloadData = new ConfigFirmwareDownloadData(flexSwitch, data.Length);
+                    sendQueue.Add(downloadData.GetPacket(sequenceNumber, data));
                     sequenceNumber++;
                 }
             }
@@ -482,7 +482,7 @@ namespace FlexSwitch.Config.Models
         /// Returns how many trailing bytes to drop: everything after the first four-byte-aligned FF
         /// FF FF FF, or 30 when byte 27 is 135 or 136; throws on frames shorter than 28 bytes.
         /// </summary>
-        private int RemoveMyEndZeroPackets(byte[] byteArray)
+        private int CountTrailingBytesToDrop(byte[] byteArray)
         {
             for (var i = 0; i + 3 < byteArray.Length; i++)
             {
