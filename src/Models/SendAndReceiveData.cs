@@ -326,8 +326,7 @@ namespace FlexSwitch.Config.Models
             sendQueue.Add(handshake.GetPacket());
 
             var parser = new BinaryParser();
-            var byteArrayList = parser.ParseBytes(filename);
-            AddToSendQueue(byteArrayList);
+            AddToSendQueue(parser.ParseBytes(filename));
 
             var result = SendFirmwarePackageQueue();
 
@@ -505,8 +504,7 @@ namespace FlexSwitch.Config.Models
         {
             using (var sha256 = System.Security.Cryptography.SHA256.Create())
             {
-                var hash = sha256.ComputeHash(rawData);
-                flexSwitch.Helper.Sha256Hash = hash;
+                flexSwitch.Helper.Sha256Hash = sha256.ComputeHash(rawData);
             }
         }
 
